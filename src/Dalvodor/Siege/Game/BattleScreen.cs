@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Dalvodor.Siege.Game
+{
+	public class BattleScreen : MonoBehaviour
+	{
+		public ClanReplayPopupUI replayPopup;
+	}
+}

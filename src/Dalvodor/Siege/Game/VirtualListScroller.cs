@@ -1,0 +1,179 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dalvodor.Siege.Game
+{
+	/// <summary>
+	/// A vertical list whose rows exist only while they meet the viewport. A row that leaves goes inactive
+	/// into the pool of its prefab index, and a row that comes is taken from that pool or made from the prefab.
+	/// The content's y grows as the list scrolls down.
+	/// </summary>
+	public class VirtualListScroller : MonoBehaviour
+	{
+		public ScrollRect scrollRect;
+
+		/// <summary>By VirtualEntryData.UiPrefabIndex.</summary>
+		public VirtualListEntry[] entryPrefabs;
+
+		public float entrySpacing;
+
+		public float defaultEntryHeight;
+
+		protected List<VirtualEntryData> entryData = new List<VirtualEntryData>();
+
+		protected List<VirtualListEntry> entryUIs = new List<VirtualListEntry>();
+
+		/// <summary>One pool of inactive rows per prefab index.</summary>
+		protected List<List<VirtualListEntry>> disabledPrefabs;
+
+		/// <summary>While set, scrolling is not followed.</summary>
+		protected bool disableOnScroll;
+
+		void Awake()
+		{
+			disabledPrefabs = new List<List<VirtualListEntry>>();
+			foreach (VirtualListEntry prefab in entryPrefabs)
+			{
+				disabledPrefabs.Add(new List<VirtualListEntry>());
+			}
+		}
+
+		void LateUpdate()
+		{
+			if (!disableOnScroll)
+			{
+				UpdateVisibleEntries();
+			}
+		}
+
+		/// <summary>Shows the given list, which becomes the list's own data.</summary>
+		public void Initialize(List<VirtualEntryData> data)
+		{
+			entryData = data;
+			ForceDisplayRefresh();
+		}
+
+		public void AddData(VirtualEntryData entry, bool atStart)
+		{
+			if (atStart)
+			{
+				entryData.Insert(0, entry);
+			}
+			else
+			{
+				entryData.Add(entry);
+			}
+			ForceDisplayRefresh();
+		}
+
+		/// <summary>Puts every row back into its pool and shows the given data, or none.</summary>
+		public void ClearContents(List<VirtualEntryData> data = null)
+		{
+			foreach (VirtualListEntry entryUI in entryUIs)
+			{
+				Pool(entryUI);
+			}
+			entryUIs.Clear();
+			entryData = data ?? new List<VirtualEntryData>();
+			scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, CalculateContentHeight());
+		}
+
+		/// <summary>Puts the content at the bottom at once; with refreshAll every row is placed anew.</summary>
+		public void ScrollToBottom(bool refreshAll)
+		{
+			float contentHeight = CalculateContentHeight();
+			scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, contentHeight);
+			float y = Mathf.Max(contentHeight - scrollRect.viewport.rect.height, 0f);
+			scrollRect.content.anchoredPosition = new Vector2(scrollRect.content.anchoredPosition.x, y);
+			if (refreshAll)
+			{
+				ForceDisplayRefresh();
+			}
+			else
+			{
+				UpdateVisibleEntries();
+			}
+		}
+
+		/// <summary>Sets the content height and places every visible row anew.</summary>
+		public void ForceDisplayRefresh()
+		{
+			scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, CalculateContentHeight());
+			foreach (VirtualListEntry entryUI in entryUIs)
+			{
+				Pool(entryUI);
+			}
+			entryUIs.Clear();
+			UpdateVisibleEntries();
+		}
+
+		public float CalculateContentHeight()
+		{
+			float height = 0f;
+			foreach (VirtualEntryData entry in entryData)
+			{
+				height += entry.EntryHeight + entrySpacing;
+			}
+			return Mathf.Max(height - entrySpacing, 0f);
+		}
+
+		private void UpdateVisibleEntries()
+		{
+			float top = scrollRect.content.anchoredPosition.y;
+			float bottom = top + scrollRect.viewport.rect.height;
+			var shown = new Dictionary<VirtualEntryData, VirtualListEntry>();
+			foreach (VirtualListEntry entryUI in entryUIs)
+			{
+				shown[entryUI.data] = entryUI;
+			}
+			var visible = new List<VirtualListEntry>();
+			float y = 0f;
+			foreach (VirtualEntryData entry in entryData)
+			{
+				if (y + entry.EntryHeight >= top && y <= bottom)
+				{
+					VirtualListEntry entryUI;
+					if (!shown.TryGetValue(entry, out entryUI))
+					{
+						entryUI = TakeEntry(entry.UiPrefabIndex);
+						entryUI.SetupItemData(entry);
+					}
+					shown.Remove(entry);
+					entryUI.transform.anchoredPosition = new Vector2(entryUI.transform.anchoredPosition.x, -y);
+					entryUI.transform.sizeDelta = new Vector2(entryUI.transform.sizeDelta.x, entry.EntryHeight);
+					visible.Add(entryUI);
+				}
+				y += entry.EntryHeight + entrySpacing;
+			}
+			foreach (VirtualListEntry entryUI in shown.Values)
+			{
+				Pool(entryUI);
+			}
+			entryUIs = visible;
+		}
+
+		private VirtualListEntry TakeEntry(int prefabIndex)
+		{
+			List<VirtualListEntry> pool = disabledPrefabs[prefabIndex];
+			VirtualListEntry entryUI;
+			if (pool.Count == 0)
+			{
+				entryUI = Instantiate(entryPrefabs[prefabIndex], scrollRect.content);
+			}
+			else
+			{
+				entryUI = pool[pool.Count - 1];
+				pool.RemoveAt(pool.Count - 1);
+			}
+			entryUI.gameObject.SetActive(true);
+			return entryUI;
+		}
+
+		private void Pool(VirtualListEntry entryUI)
+		{
+			entryUI.gameObject.SetActive(false);
+			disabledPrefabs[entryUI.data.UiPrefabIndex].Add(entryUI);
+		}
+	}
+}
