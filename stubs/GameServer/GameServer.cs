@@ -54,8 +54,7 @@ namespace Dalvodor.Siege.GameServer
 			foreach (SiegeMessage message in seed.messages)
 			{
 				message.id = NextId();
-				if (message.messageType == SiegeMessageType.FriendlyBattle && string.IsNullOrEmpty(message.targetSiegeMessageId))
-					message.targetSiegeMessageId = message.id;
+				TargetItself(message);
 				history.Add(message);
 			}
 		}
@@ -137,9 +136,7 @@ namespace Dalvodor.Siege.GameServer
 					logCursors[playerId] = log.Count;
 					return log.Skip(from).ToList();
 				case "/clan/friendlybattle":
-					SiegeMessage challenge = Store(player, new SiegeMessage { messageType = SiegeMessageType.FriendlyBattle, MessageHeader = "create", MessageText = body.ToObject<FriendlyBattleMessagePayload>().ChallengeText });
-					challenge.targetSiegeMessageId = challenge.id;
-					return challenge;
+					return Store(player, new SiegeMessage { messageType = SiegeMessageType.FriendlyBattle, MessageHeader = "create", MessageText = body.ToObject<FriendlyBattleMessagePayload>().ChallengeText });
 				case "/clan/chest/open":
 					return OpenClanChest(player);
 				case "/clan/donation/request":
@@ -202,6 +199,7 @@ namespace Dalvodor.Siege.GameServer
 		SiegeMessage Store(Player player, SiegeMessage message)
 		{
 			Fill(player, message);
+			TargetItself(message);
 			history.Add(message);
 			log.Add(Copy(message));
 			return message;
@@ -213,6 +211,13 @@ namespace Dalvodor.Siege.GameServer
 			message.Timestamp = DateTime.UtcNow;
 			message.InitiatingPlayer = player.PublicProfileID;
 			message.InitiatingPlayerName = player.DisplayName;
+		}
+
+		/// <summary>A friendly battle's challenge is its own target, which its cancel names.</summary>
+		static void TargetItself(SiegeMessage message)
+		{
+			if (message.messageType == SiegeMessageType.FriendlyBattle && message.MessageHeader == "create")
+				message.targetSiegeMessageId = message.id;
 		}
 
 		/// <summary>Ids count down, so that a newer message sorts lower.</summary>
