@@ -122,35 +122,41 @@ namespace Dalvodor.Siege.Game
 		{
 			float top = scrollRect.content.anchoredPosition.y;
 			float bottom = top + scrollRect.viewport.rect.height;
-			var shown = new Dictionary<VirtualEntryData, VirtualListEntry>();
-			foreach (VirtualListEntry entryUI in entryUIs)
-			{
-				shown[entryUI.data] = entryUI;
-			}
-			var visible = new List<VirtualListEntry>();
+			var places = new List<KeyValuePair<VirtualEntryData, float>>();
 			float y = 0f;
 			foreach (VirtualEntryData entry in entryData)
 			{
 				if (y + entry.EntryHeight >= top && y <= bottom)
 				{
-					VirtualListEntry entryUI;
-					if (!shown.TryGetValue(entry, out entryUI))
-					{
-						entryUI = TakeEntry(entry.UiPrefabIndex);
-						entryUI.SetupItemData(entry);
-					}
-					shown.Remove(entry);
-					entryUI.transform.anchoredPosition = new Vector2(entryUI.transform.anchoredPosition.x, -y);
-					entryUI.transform.sizeDelta = new Vector2(entryUI.transform.sizeDelta.x, entry.EntryHeight);
-					visible.Add(entryUI);
+					places.Add(new KeyValuePair<VirtualEntryData, float>(entry, y));
 				}
 				y += entry.EntryHeight + entrySpacing;
 			}
-			foreach (VirtualListEntry entryUI in shown.Values)
+			var shown = new Dictionary<VirtualEntryData, VirtualListEntry>();
+			foreach (VirtualListEntry entryUI in entryUIs)
 			{
-				Pool(entryUI);
+				if (places.Exists(p => p.Key == entryUI.data) && !shown.ContainsKey(entryUI.data))
+				{
+					shown[entryUI.data] = entryUI;
+				}
+				else
+				{
+					Pool(entryUI);
+				}
 			}
-			entryUIs = visible;
+			entryUIs = new List<VirtualListEntry>();
+			foreach (KeyValuePair<VirtualEntryData, float> place in places)
+			{
+				VirtualListEntry entryUI;
+				if (!shown.TryGetValue(place.Key, out entryUI))
+				{
+					entryUI = TakeEntry(place.Key.UiPrefabIndex);
+					entryUI.SetupItemData(place.Key);
+				}
+				entryUI.transform.anchoredPosition = new Vector2(entryUI.transform.anchoredPosition.x, -place.Value);
+				entryUI.transform.sizeDelta = new Vector2(entryUI.transform.sizeDelta.x, place.Key.EntryHeight);
+				entryUIs.Add(entryUI);
+			}
 		}
 
 		private VirtualListEntry TakeEntry(int prefabIndex)
