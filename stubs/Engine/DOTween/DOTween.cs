@@ -62,7 +62,6 @@ namespace DG.Tweening
 		internal bool isRelative;
 		internal bool isPlaying = true;
 		internal bool killed;
-		internal object ease;
 		internal TweenCallback onComplete;
 		float elapsed;
 
@@ -201,15 +200,15 @@ namespace DG.Tweening
 
 	public static class TweenSettingsExtensions
 	{
+		/// <summary>The stand-in moves linearly whatever the ease.</summary>
 		public static T SetEase<T>(this T tween, Ease ease) where T : Tween
 		{
-			tween.ease = ease;
 			return tween;
 		}
 
+		/// <summary>The stand-in moves linearly whatever the curve.</summary>
 		public static T SetEase<T>(this T tween, AnimationCurve curve) where T : Tween
 		{
-			tween.ease = curve;
 			return tween;
 		}
 

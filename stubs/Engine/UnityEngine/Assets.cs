@@ -31,12 +31,11 @@ namespace UnityEngine
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f;
 
+		/// <summary>Nothing is heard: the clip is kept as the last one played.</summary>
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
 			this.clip = clip;
-			volume = volumeScale;
 		}
 	}
 

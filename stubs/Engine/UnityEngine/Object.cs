@@ -69,7 +69,7 @@ namespace UnityEngine
 				foreach (FieldInfo field in type.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					// Like the engine's serializer: public fields, and the engine's own state.
-					if (field.IsNotSerialized || (!field.IsPublic && type.Assembly != typeof(Object).Assembly))
+					if ((field.Attributes & FieldAttributes.NotSerialized) != 0 || (!field.IsPublic && type.Assembly != typeof(Object).Assembly))
 						continue;
 					field.SetValue(copy, MapValue(field.GetValue(source), map));
 				}
