@@ -70,13 +70,8 @@ namespace Dalvodor.Siege.Game
 		/// <summary>Puts every row back into its pool and shows the given data, or none.</summary>
 		public void ClearContents(List<VirtualEntryData> data = null)
 		{
-			foreach (VirtualListEntry entryUI in entryUIs)
-			{
-				Pool(entryUI);
-			}
-			entryUIs.Clear();
 			entryData = data ?? new List<VirtualEntryData>();
-			scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, CalculateContentHeight());
+			ForceDisplayRefresh();
 		}
 
 		/// <summary>Puts the content at the bottom at once; with refreshAll every row is placed anew.</summary>
