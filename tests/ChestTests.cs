@@ -129,6 +129,10 @@ namespace Dalvodor.Siege.Tests
 				game.Frames(1);
 				Assert.False(gems.rewardDisplayPopup.activeSelf);
 				Assert.False(game.scene.challengeProgress.rewardPopupVisible);
+
+				Divider(game, 3).OnRewardPress();
+				Assert.Equal("ChestSilver(Clone)", Divider(game, 3).rewardChestPopup.name);
+				Assert.True(Divider(game, 3).rewardChestPopup.gameObject.activeSelf);
 			}
 		}
 

@@ -207,6 +207,9 @@ namespace Dalvodor.Siege.Tests
 				Assert.Equal("+10 Gold, +1 XP", row.rewardLabel.text);
 				Assert.True(row.donateButton.interactable);
 				game.Until(() => Game.Rows<DonationRequestMessageUI>(game.scene.clanHub).Single().countLabel.text == "4/10");
+				Assert.True(Game.Rows<DonationRequestMessageUI>(game.scene.clanHub).Single().rewardPopup.activeSelf);
+				game.Frames(60);
+				Assert.False(Game.Rows<DonationRequestMessageUI>(game.scene.clanHub).Single().rewardPopup.activeSelf);
 			}
 		}
 

@@ -49,10 +49,15 @@ namespace Dalvodor.Siege.Game
 			get { return (DonationRequestEntryData)data; }
 		}
 
+		/// <summary>A row set up again for the request it shows keeps its reward and count animation running.</summary>
 		public override void SetupItemData(VirtualEntryData data)
 		{
+			if (Entry == null || Entry.Message.id != ((DonationRequestEntryData)data).Message.id)
+			{
+				StopAllCoroutines();
+				rewardPopup.SetActive(false);
+			}
 			base.SetupItemData(data);
-			rewardPopup.SetActive(false);
 			RefreshUI();
 			UpdateTimeStamp();
 			if (Entry.AnimateIncrease)

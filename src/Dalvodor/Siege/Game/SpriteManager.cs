@@ -69,7 +69,6 @@ namespace Dalvodor.Siege.Game
 			ChestUI chest = Instantiate(chestPrefabs[(int)chestId], current.transform.parent);
 			chest.transform.localPosition = current.transform.localPosition;
 			chest.transform.localScale = current.transform.localScale;
-			chest.gameObject.SetActive(current.gameObject.activeSelf);
 			Destroy(current.gameObject);
 			return chest;
 		}

@@ -67,7 +67,7 @@ namespace Dalvodor.Siege.Game
 			ForceDisplayRefresh();
 		}
 
-		/// <summary>Puts every row back into its pool and shows the given data, or none.</summary>
+		/// <summary>Shows the given data, or none, in place of the list's own.</summary>
 		public void ClearContents(List<VirtualEntryData> data = null)
 		{
 			entryData = data ?? new List<VirtualEntryData>();
@@ -91,16 +91,11 @@ namespace Dalvodor.Siege.Game
 			}
 		}
 
-		/// <summary>Sets the content height and places every visible row anew.</summary>
+		/// <summary>Sets the content height and sets every visible row up anew.</summary>
 		public void ForceDisplayRefresh()
 		{
 			scrollRect.content.sizeDelta = new Vector2(scrollRect.content.sizeDelta.x, CalculateContentHeight());
-			foreach (VirtualListEntry entryUI in entryUIs)
-			{
-				Pool(entryUI);
-			}
-			entryUIs.Clear();
-			UpdateVisibleEntries();
+			UpdateVisibleEntries(true);
 		}
 
 		public float CalculateContentHeight()
@@ -113,7 +108,8 @@ namespace Dalvodor.Siege.Game
 			return Mathf.Max(height - entrySpacing, 0f);
 		}
 
-		private void UpdateVisibleEntries()
+		/// <summary>A row that leaves is set up for a coming row of its prefab index while it stays on, else pooled.</summary>
+		private void UpdateVisibleEntries(bool setupAll = false)
 		{
 			float top = scrollRect.content.anchoredPosition.y;
 			float bottom = top + scrollRect.viewport.rect.height;
@@ -128,15 +124,16 @@ namespace Dalvodor.Siege.Game
 				y += entry.EntryHeight + entrySpacing;
 			}
 			var shown = new Dictionary<VirtualEntryData, VirtualListEntry>();
+			var leaving = new List<VirtualListEntry>();
 			foreach (VirtualListEntry entryUI in entryUIs)
 			{
-				if (places.Exists(p => p.Key == entryUI.data) && !shown.ContainsKey(entryUI.data))
+				if (!setupAll && places.Exists(p => p.Key == entryUI.data) && !shown.ContainsKey(entryUI.data))
 				{
 					shown[entryUI.data] = entryUI;
 				}
 				else
 				{
-					Pool(entryUI);
+					leaving.Add(entryUI);
 				}
 			}
 			entryUIs = new List<VirtualListEntry>();
@@ -145,13 +142,15 @@ namespace Dalvodor.Siege.Game
 				VirtualListEntry entryUI;
 				if (!shown.TryGetValue(place.Key, out entryUI))
 				{
-					entryUI = TakeEntry(place.Key.UiPrefabIndex);
+					entryUI = leaving.Find(e => e.data.UiPrefabIndex == place.Key.UiPrefabIndex) ?? TakeEntry(place.Key.UiPrefabIndex);
+					leaving.Remove(entryUI);
 					entryUI.SetupItemData(place.Key);
 				}
 				entryUI.transform.anchoredPosition = new Vector2(entryUI.transform.anchoredPosition.x, -place.Value);
 				entryUI.transform.sizeDelta = new Vector2(entryUI.transform.sizeDelta.x, place.Key.EntryHeight);
 				entryUIs.Add(entryUI);
 			}
+			leaving.ForEach(Pool);
 		}
 
 		private VirtualListEntry TakeEntry(int prefabIndex)
@@ -175,6 +174,7 @@ namespace Dalvodor.Siege.Game
 		{
 			entryUI.gameObject.SetActive(false);
 			disabledPrefabs[entryUI.data.UiPrefabIndex].Add(entryUI);
+			entryUI.data = null;
 		}
 	}
 }
