@@ -5,8 +5,9 @@ using UnityEngine.UI;
 namespace Dalvodor.Siege.Game
 {
 	/// <summary>
-	/// A vertical list whose rows exist only while they meet the viewport. A row that leaves goes inactive
-	/// into the pool of its prefab index, and a row that comes is taken from that pool or made from the prefab.
+	/// A vertical list whose rows exist only while they meet the viewport. A row that leaves is set up, still on,
+	/// for a coming row of its prefab index, or else goes inactive into that index's pool; a coming row that no
+	/// leaving row takes is taken from the pool or made from the prefab.
 	/// The content's y grows as the list scrolls down.
 	/// </summary>
 	public class VirtualListScroller : MonoBehaviour
@@ -108,7 +109,6 @@ namespace Dalvodor.Siege.Game
 			return Mathf.Max(height - entrySpacing, 0f);
 		}
 
-		/// <summary>A row that leaves is set up for a coming row of its prefab index while it stays on, else pooled.</summary>
 		private void UpdateVisibleEntries(bool setupAll = false)
 		{
 			float top = scrollRect.content.anchoredPosition.y;
