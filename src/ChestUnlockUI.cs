@@ -143,13 +143,12 @@ public class ChestUnlockUI : MonoBehaviour
 			{
 				countdownInProgressFlash.gameObject.SetActive(false);
 
-				// isUnlocked doubles as a latch so the tutorial event fires once per unlock;
-				// without TutorialUI present the flag stays false and the countdown group stays
-				// shown.
-				if (TutorialUI.instance != null && isUnlocked == false)
+				// isUnlocked doubles as a latch so the tutorial event fires once per unlock.
+				if (isUnlocked == false)
 				{
 					isUnlocked = true;
-					TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.ChestUnlocked);
+					if (TutorialUI.instance != null)
+						TutorialUI.instance.TriggerTutorialEvent(Tutorial.TutorialFirstMetagame, TutorialUI.TutorialAction.ChestUnlocked);
 				}
 
 				StopCountdownAnim();
@@ -263,7 +262,7 @@ public class ChestUnlockUI : MonoBehaviour
 		chestOpenSequencePlaying = true;
 	}
 	/// <summary>
-	/// Only chestOpenSequence is killed here; the tab sequences are left as created.
+	/// chestOpenSequence and tabOpenContainerSequence are killed here, with the sequences they hold.
 	/// </summary>
 	void StopChestOpenAnim()
 	{
@@ -271,6 +270,11 @@ public class ChestUnlockUI : MonoBehaviour
 		{
 			chestOpenSequence.Kill(false);
 			chestOpenSequence = null;
+		}
+		if (tabOpenContainerSequence != null)
+		{
+			tabOpenContainerSequence.Kill(false);
+			tabOpenContainerSequence = null;
 		}
 		chestOpenSequencePlaying = false;
 	}

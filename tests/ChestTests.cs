@@ -44,6 +44,19 @@ namespace Dalvodor.Siege.Tests
 				Assert.False(game.Find("ChestSlot3/CountdownTab").activeSelf);
 				Assert.True(game.scene.tutorial.hintPopup.activeSelf);
 				Assert.Equal("Your chest is unlocked: tap it to open!", game.scene.tutorial.hintLabel.text);
+
+				// Without a tutorial on screen an unlocked chest still shows its open tab, and the tab
+				// stands still once the chest is no longer unlocked.
+				TutorialUI.instance = null;
+				ChestUnlockUI slot1 = game.Find("ChestSlot1").GetComponent<ChestUnlockUI>();
+				slot1.Initialize(game.scene.pmc, seed.players[0].ChestSlots[3], 1);
+				game.Frames(1);
+				Assert.True(game.Find("ChestSlot1/OpenTab").activeSelf);
+				slot1.Initialize(game.scene.pmc, seed.players[0].ChestSlots[0], 1);
+				var tab = new HashSet<Vector2>();
+				for (int i = 0; i < 45; i++, game.Frames(1))
+					tab.Add(game.Find("ChestSlot1/OpenTab").GetComponent<RectTransform>().anchoredPosition);
+				Assert.Single(tab);
 			}
 		}
 

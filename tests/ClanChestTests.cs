@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.GameServer;
+using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
 using Xunit;
 
@@ -91,6 +92,8 @@ namespace Dalvodor.Siege.Tests
 				ClanHubUI hub = game.scene.clanHub;
 				Assert.StartsWith("Ends in 23h", chest.countdownLabel.text);
 				Assert.StartsWith("Ends in 23h", hub.countdownLabel.text);
+				game.Post("bram", "/clan/message", new SiegeMessage { messageType = SiegeMessageType.Chat, MessageText = "hi" });
+				game.Until(() => Game.Rows<ClanMessageUI>(hub).Count == 2);
 
 				game.scene.pmc.playerClan.ChestEndTime = DateTime.UtcNow.AddHours(-1);
 				game.Frames(31);

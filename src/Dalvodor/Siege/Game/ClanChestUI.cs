@@ -61,7 +61,7 @@ namespace Dalvodor.Siege.Game
 
 		public void RefreshUI()
 		{
-			if (pmc != null && clanInfo != null && clanInfo.clan.id == clanInfo.clan.id)
+			if (pmc != null && clanInfo != null && clanInfo.clan.id == pmc.playerClan?.id)
 			{
 				var ruleset = GameMaster.instance.MetaRuleset.clanRuleset;
 				// Total is summed over every contributor entry; for example 120 plus 80 gives 200
@@ -182,9 +182,9 @@ namespace Dalvodor.Siege.Game
 		{
 			while (true)
 			{
-				// Stops the loop for good once the player is gone; it resumes only when OnEnable
-				// starts it again.
-				if (GameMaster.instance == null || GameMaster.instance.pmc == null || GameMaster.instance.pmc.player == null)
+				// Stops the loop for good once the player or the clan is gone; it resumes only when
+				// OnEnable starts it again.
+				if (GameMaster.instance == null || GameMaster.instance.pmc == null || GameMaster.instance.pmc.player == null || GameMaster.instance.pmc.playerClan == null)
 					break;
 
 				var pmc = GameMaster.instance.pmc;

@@ -381,7 +381,7 @@ namespace Dalvodor.Siege.Game
 				RectTransform component = item.Value.GetComponent<RectTransform>();
 				float y = component.sizeDelta.y;
 				item.Key.EntryHeight = y;
-				UnityEngine.Object.Destroy(item.Value);
+				UnityEngine.Object.Destroy(item.Value.gameObject);
 				needRefresh = true;
 				foreach (VirtualEntryData entryDatum in base.entryData)
 				{
@@ -504,7 +504,7 @@ namespace Dalvodor.Siege.Game
 			if (scrollRect.content.anchoredPosition.y < -200f)
 			{
 				string text = ((recievedMessageIds != null && recievedMessageIds.Count > 0) ? recievedMessageIds[0] : string.Empty);
-				if (recievedMessageIds.Count < 750)
+				if (recievedMessageIds == null || recievedMessageIds.Count < 750)
 				{
 					SiegeMessage siegeMessage = new SiegeMessage();
 					siegeMessage.messageType = SharedDataDefinitions.SiegeMessageType.LoadMoreChatHistory;
@@ -692,6 +692,8 @@ namespace Dalvodor.Siege.Game
 				if (base.gameObject.activeInHierarchy)
 				{
 					StartCoroutine(UIStateUpdater());
+					StartCoroutine(ProcessRenderQueue());
+					StartCoroutine(DoCountdownUpdate());
 				}
 				// Tier page 3 is the clan tab. Elsewhere, the unread count is kept in PlayerPrefs
 				// and shown on pill 3.
@@ -1085,6 +1087,8 @@ namespace Dalvodor.Siege.Game
 				if (base.gameObject.activeInHierarchy)
 				{
 					StartCoroutine(UIStateUpdater());
+					StartCoroutine(ProcessRenderQueue());
+					StartCoroutine(DoCountdownUpdate());
 				}
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
@@ -1241,6 +1245,8 @@ namespace Dalvodor.Siege.Game
 						if (base.gameObject.activeInHierarchy)
 						{
 							StartCoroutine(UIStateUpdater());
+							StartCoroutine(ProcessRenderQueue());
+							StartCoroutine(DoCountdownUpdate());
 						}
 						if (pmc.mainMenu.currentTierPage != 3)
 						{
