@@ -501,10 +501,10 @@ namespace Dalvodor.Siege.Game
 			// Pulling the content more than 200 units past the top asks the server for history
 			// older than the oldest known id. The list stays hidden until
 			// SetReadyForMessages(true).
-			if (scrollRect.content.anchoredPosition.y < -200f)
+			if (scrollRect.content.anchoredPosition.y < -loadHistoryDragHeight)
 			{
 				string text = ((recievedMessageIds != null && recievedMessageIds.Count > 0) ? recievedMessageIds[0] : string.Empty);
-				if (recievedMessageIds == null || recievedMessageIds.Count < 750)
+				if (recievedMessageIds == null || recievedMessageIds.Count < maxMessageHistory)
 				{
 					SiegeMessage siegeMessage = new SiegeMessage();
 					siegeMessage.messageType = SharedDataDefinitions.SiegeMessageType.LoadMoreChatHistory;
@@ -559,11 +559,11 @@ namespace Dalvodor.Siege.Game
 			}
 			// Pooled donation rows in disabledPrefabs slot 3 get the same state so recycled rows
 			// match.
-			if (base.disabledPrefabs == null || base.disabledPrefabs.Count <= 3 || base.disabledPrefabs[3] == null)
+			if (base.disabledPrefabs == null || base.disabledPrefabs.Count <= donationPrefabIndex || base.disabledPrefabs[donationPrefabIndex] == null)
 			{
 				return;
 			}
-			foreach (VirtualListEntry item in base.disabledPrefabs[3])
+			foreach (VirtualListEntry item in base.disabledPrefabs[donationPrefabIndex])
 			{
 				DonationRequestMessageUI donationRequestMessageUI2 = item as DonationRequestMessageUI;
 				if (donationRequestMessageUI2 != null)
@@ -897,7 +897,7 @@ namespace Dalvodor.Siege.Game
 			ReplayMessageEntryData replayMessageEntryData = new ReplayMessageEntryData
 			{
 				Message = message,
-				UiPrefabIndex = 4,
+				UiPrefabIndex = replayPrefabIndex,
 				EntryHeight = clanReplayEntryHeight
 			};
 			if (message.isHistoricalMessage)
@@ -980,7 +980,7 @@ namespace Dalvodor.Siege.Game
 				Message = message,
 				AnimateIncrease = false,
 				Clan = pmc.playerClan,
-				UiPrefabIndex = 3,
+				UiPrefabIndex = donationPrefabIndex,
 				EntryHeight = donationRequestEntryHeight
 			};
 			bool flag2 = false;
@@ -1218,7 +1218,7 @@ namespace Dalvodor.Siege.Game
 					FriendlyBattleEntryData friendlyBattleEntryData = new FriendlyBattleEntryData
 					{
 						Message = message,
-						UiPrefabIndex = 5,
+						UiPrefabIndex = friendlyBattlePrefabIndex,
 						EntryHeight = friendlyBattleEntryHeight
 					};
 					if (message.isHistoricalMessage)
@@ -1478,7 +1478,7 @@ namespace Dalvodor.Siege.Game
 						// the new content height, minus the height recorded when the load was
 						// requested, minus the 200 pull distance, floored at 0. Example: old 3000,
 						// new 4200 gives 1000.
-						float y = Mathf.Max(scrollRect.content.sizeDelta.y - oldContentHeight - 200f, 0f);
+						float y = Mathf.Max(scrollRect.content.sizeDelta.y - oldContentHeight - loadHistoryDragHeight, 0f);
 						scrollRect.content.anchoredPosition = new Vector2(scrollRect.content.anchoredPosition.x, y);
 						// The oldest id did not change across the load, so the server returned
 						// nothing older.
@@ -1659,9 +1659,9 @@ namespace Dalvodor.Siege.Game
 					friendlyBattleMessageUI.SetButtonGreyscale(isGreyscale);
 				}
 			}
-			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[4] != null)
+			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[replayPrefabIndex] != null)
 			{
-				foreach (VirtualListEntry item in base.disabledPrefabs[4])
+				foreach (VirtualListEntry item in base.disabledPrefabs[replayPrefabIndex])
 				{
 					ClanReplayMessageUI clanReplayMessageUI2 = item as ClanReplayMessageUI;
 					if (clanReplayMessageUI2 != null)
@@ -1670,9 +1670,9 @@ namespace Dalvodor.Siege.Game
 					}
 				}
 			}
-			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[5] != null)
+			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[friendlyBattlePrefabIndex] != null)
 			{
-				foreach (VirtualListEntry item2 in base.disabledPrefabs[5])
+				foreach (VirtualListEntry item2 in base.disabledPrefabs[friendlyBattlePrefabIndex])
 				{
 					FriendlyBattleMessageUI friendlyBattleMessageUI2 = item2 as FriendlyBattleMessageUI;
 					if (friendlyBattleMessageUI2 != null)
