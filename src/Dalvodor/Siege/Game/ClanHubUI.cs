@@ -190,7 +190,7 @@ namespace Dalvodor.Siege.Game
 
 		private float oldContentHeight;
 
-		private SharedDataDefinitions.SiegeMessage loadedChallengeMessage;
+		private SiegeMessage loadedChallengeMessage;
 
 		private Sequence openSequence;
 
@@ -224,16 +224,15 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		private void InitializeSize()
 		{
-			RectTransform component = GetComponent<RectTransform>();
-			Transform transform = base.transform;
-			while (transform.parent != null)
+			Transform root = transform;
+			while (root.parent != null)
 			{
-				transform = transform.parent;
+				root = root.parent;
 			}
 			// The topmost ancestor must carry the Canvas component.
-			Canvas component2 = transform.GetComponent<Canvas>();
-			RectTransform component3 = component2.gameObject.GetComponent<RectTransform>();
-			footerSpacerLayout.preferredHeight = component3.sizeDelta.x / footerButtonsAspectRatio - heightOffset;
+			Canvas rootCanvas = root.GetComponent<Canvas>();
+			RectTransform canvasRect = rootCanvas.GetComponent<RectTransform>();
+			footerSpacerLayout.preferredHeight = canvasRect.sizeDelta.x / footerButtonsAspectRatio - heightOffset;
 		}
 
 		public void Show()
@@ -241,8 +240,8 @@ namespace Dalvodor.Siege.Game
 			InitializeSize();
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 			gameObject.SetActive(true);
-			RectTransform component = GetComponent<RectTransform>();
-			component.anchoredPosition = new Vector2(component.anchoredPosition.x, heightOffset);
+			RectTransform rectTransform = GetComponent<RectTransform>();
+			rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, heightOffset);
 			clanNameLabel.text = pmc.playerClan.Name;
 			clanScoreLabel.text = pmc.playerClan.Score.ToString("N0");
 			// Sprite index 0 is never used; values outside 1..Count-1 are clamped into that range.
@@ -254,12 +253,12 @@ namespace Dalvodor.Siege.Game
 			pmc.GetUpdatedClan();
 			// The default is the current clan name, so a first run does not count as a clan
 			// switch.
-			string @string = PlayerPrefs.GetString("PreviousDisplayedClan", (pmc.player.ClanName != null) ? pmc.player.ClanName : string.Empty);
-			if (@string != ((pmc.player.ClanName != null) ? pmc.player.ClanName : string.Empty))
+			string previousClanName = PlayerPrefs.GetString("PreviousDisplayedClan", pmc.player.ClanName ?? string.Empty);
+			if (previousClanName != (pmc.player.ClanName ?? string.Empty))
 			{
 				PlayerPrefs.SetString("LatestClanJoinTime2", GameMaster.instance.ClientTimeUTC().ToString("u"));
 			}
-			PlayerPrefs.SetString("PreviousDisplayedClan", (pmc.player.ClanName != null) ? pmc.player.ClanName : string.Empty);
+			PlayerPrefs.SetString("PreviousDisplayedClan", pmc.player.ClanName ?? string.Empty);
 			// A missing or unparsable stored time, or one at least a day ahead of the client
 			// clock, is replaced with now minus one day. The stored default is DateTime.MinValue,
 			// which leaves the clan-change cooldown already expired.
@@ -303,30 +302,30 @@ namespace Dalvodor.Siege.Game
 		private void ShowClanBanner()
 		{
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
-			Clan playerClan = GameMaster.instance.pmc.playerClan;
+			Clan playerClan = pmc.playerClan;
 			clanChestBanner.SetActive(true);
 			ClanRuleset clanRuleset = GameMaster.instance.MetaRuleset.clanRuleset;
 			// Chest points are the sum of every member's contribution value.
-			int num = playerClan.ClanChestProgress.Sum((KeyValuePair<string, int> p) => p.Value);
-			int num2 = clanRuleset.GetClanChestLevel(num);
-			bool flag = playerClan.IsClanChestReady(clanRuleset) && pmc.player.LastClanChestOpenPeriod < playerClan.ChestNextResetTime && pmc.player.ClanJoinDate < playerClan.ChestNextResetTime.AddDays(-7.0);
+			int totalShieldsDonated = playerClan.ClanChestProgress.Sum(p => p.Value);
+			int clanLevel = clanRuleset.GetClanChestLevel(totalShieldsDonated);
+			bool chestReady = playerClan.IsClanChestReady(clanRuleset) && pmc.player.LastClanChestOpenPeriod < playerClan.ChestNextResetTime && pmc.player.ClanJoinDate < playerClan.ChestNextResetTime.AddDays(-7.0);
 			// At the top level the slider shows full, with the final threshold as both numbers.
-			if (num2 == clanRuleset.clanChestProgress.Length - 1)
+			if (clanLevel == clanRuleset.clanChestProgress.Length - 1)
 			{
-				string text = clanRuleset.clanChestProgress[clanRuleset.clanChestProgress.Length - 1].ToString("N0");
-				currentShieldProgress.text = $"{text}/{text}";
+				string maxString = clanRuleset.clanChestProgress[clanRuleset.clanChestProgress.Length - 1].ToString("N0");
+				currentShieldProgress.text = $"{maxString}/{maxString}";
 				currentShieldSlider.normalizedValue = 1f;
 			}
 			else
 			{
-				currentShieldProgress.text = $"{clanRuleset.GetCurrentLevelShieldProgress(num).ToString("N0")}/{clanRuleset.GetCurrentLevelShieldMax(num).ToString("N0")}";
-				currentShieldSlider.normalizedValue = (float)clanRuleset.GetCurrentLevelShieldProgress(num) / (float)clanRuleset.GetCurrentLevelShieldMax(num);
+				currentShieldProgress.text = $"{clanRuleset.GetCurrentLevelShieldProgress(totalShieldsDonated).ToString("N0")}/{clanRuleset.GetCurrentLevelShieldMax(totalShieldsDonated).ToString("N0")}";
+				currentShieldSlider.normalizedValue = (float)clanRuleset.GetCurrentLevelShieldProgress(totalShieldsDonated) / clanRuleset.GetCurrentLevelShieldMax(totalShieldsDonated);
 			}
-			clanChestInfoIcon.SetActive(!flag);
-			buttonBackground.sprite = ((!flag) ? inProgressSprite : collectSprite);
-			sliderBackground.color = (flag ? collectColor : inProgressColor);
-			countdownLabel.color = (flag ? Color.white : collectColor);
-			currentChestLevel.text = $"{clanRuleset.GetClanChestDisplayLevel(num).ToString("N0")}/{clanRuleset.clanChestProgress.Length.ToString("N0")}";
+			clanChestInfoIcon.SetActive(!chestReady);
+			buttonBackground.sprite = chestReady ? collectSprite : inProgressSprite;
+			sliderBackground.color = chestReady ? collectColor : inProgressColor;
+			countdownLabel.color = chestReady ? Color.white : collectColor;
+			currentChestLevel.text = $"{clanRuleset.GetClanChestDisplayLevel(totalShieldsDonated).ToString("N0")}/{clanRuleset.clanChestProgress.Length.ToString("N0")}";
 		}
 
 		public void OnClanBannerPress()
@@ -337,13 +336,13 @@ namespace Dalvodor.Siege.Game
 				new OpenClanChestWebRequest().Send();
 				return;
 			}
-			Clan playerClan = GameMaster.instance.pmc.playerClan;
+			Clan playerClan = pmc.playerClan;
 			ClanRuleset clanRuleset = GameMaster.instance.MetaRuleset.clanRuleset;
-			int num = playerClan.ClanChestProgress.Sum((KeyValuePair<string, int> p) => p.Value);
-			int num2 = clanRuleset.GetClanChestLevel(num);
+			int totalShieldsDonated = playerClan.ClanChestProgress.Sum(p => p.Value);
+			int clanLevel = clanRuleset.GetClanChestLevel(totalShieldsDonated);
 			// Previews the next level, capped at the last index. Example: 5 levels at level 4
 			// still shows 4.
-			int levelToDisplay = Math.Min(num2 + 1, clanRuleset.clanChestProgress.Length - 1);
+			int levelToDisplay = Math.Min(clanLevel + 1, clanRuleset.clanChestProgress.Length - 1);
 			pmc.mainMenu.unlockChestPopup.Show(pmc, ScriptLocalization.Get("ClanChest"), GameMaster.instance.MetaRuleset.GetChestIDByName("Clan"), levelToDisplay);
 		}
 
@@ -378,16 +377,15 @@ namespace Dalvodor.Siege.Game
 				item.Value.transform.localScale = Vector3.one;
 				item.Value.SetupItemData(item.Key);
 				Canvas.ForceUpdateCanvases();
-				RectTransform component = item.Value.GetComponent<RectTransform>();
-				float y = component.sizeDelta.y;
-				item.Key.EntryHeight = y;
-				UnityEngine.Object.Destroy(item.Value.gameObject);
+				float height = item.Value.GetComponent<RectTransform>().sizeDelta.y;
+				item.Key.EntryHeight = height;
+				Destroy(item.Value.gameObject);
 				needRefresh = true;
-				foreach (VirtualEntryData entryDatum in base.entryData)
+				foreach (VirtualEntryData entryDatum in entryData)
 				{
 					if (entryDatum != null && entryDatum == item.Key)
 					{
-						entryDatum.EntryHeight = y;
+						entryDatum.EntryHeight = height;
 					}
 				}
 			}
@@ -420,7 +418,7 @@ namespace Dalvodor.Siege.Game
 
 		public void Hide()
 		{
-			base.gameObject.SetActive(false);
+			gameObject.SetActive(false);
 		}
 
 		/// <summary>
@@ -476,10 +474,10 @@ namespace Dalvodor.Siege.Game
 			// The donation cooldown is whichever ends later: the server's next-request time or the
 			// clan-change cooldown. Example: 2h left on the request and 5h left since the clan
 			// switch gives 5h.
-			TimeSpan timeSpan = pmc.player.NextDonationRequestTime - GameMaster.instance.ClientTimeUTC();
-			TimeSpan timeSpan2 = clanChangeTime + TimeSpan.FromHours(GameMaster.instance.MetaRuleset.clanRuleset.ClanChangeDonationCooldown) - GameMaster.instance.ClientTimeUTC();
-			TimeSpan timeSpan3 = (timeSpan > timeSpan2) ? timeSpan : timeSpan2;
-			if (timeSpan3.TotalSeconds > 0.0)
+			TimeSpan requestCooldown = pmc.player.NextDonationRequestTime - GameMaster.instance.ClientTimeUTC();
+			TimeSpan clanChangeCooldown = clanChangeTime + TimeSpan.FromHours(GameMaster.instance.MetaRuleset.clanRuleset.ClanChangeDonationCooldown) - GameMaster.instance.ClientTimeUTC();
+			TimeSpan donationCooldown = requestCooldown > clanChangeCooldown ? requestCooldown : clanChangeCooldown;
+			if (donationCooldown.TotalSeconds > 0.0)
 			{
 				// Materials are swapped and the icon animations reset or played only on a state
 				// change, not every frame.
@@ -491,7 +489,7 @@ namespace Dalvodor.Siege.Game
 					donateButtonIcon.GetComponent<UIScaler>().Reset();
 				}
 			}
-			else if (timeSpan3.TotalSeconds <= 0.0 && donateButtonImage.material != null)
+			else if (donationCooldown.TotalSeconds <= 0.0 && donateButtonImage.material != null)
 			{
 				donateButtonImage.material = null;
 				donateButtonIcon.material = null;
@@ -503,13 +501,14 @@ namespace Dalvodor.Siege.Game
 			// SetReadyForMessages(true).
 			if (scrollRect.content.anchoredPosition.y < -loadHistoryDragHeight)
 			{
-				string text = ((recievedMessageIds != null && recievedMessageIds.Count > 0) ? recievedMessageIds[0] : string.Empty);
+				string oldestMessageId = recievedMessageIds != null && recievedMessageIds.Count > 0 ? recievedMessageIds[0] : string.Empty;
 				if (recievedMessageIds == null || recievedMessageIds.Count < maxMessageHistory)
 				{
-					SiegeMessage siegeMessage = new SiegeMessage();
-					siegeMessage.messageType = SharedDataDefinitions.SiegeMessageType.LoadMoreChatHistory;
-					siegeMessage.targetSiegeMessageId = text;
-					SiegeMessage message = siegeMessage;
+					SiegeMessage message = new SiegeMessage
+					{
+						messageType = SiegeMessageType.LoadMoreChatHistory,
+						targetSiegeMessageId = oldestMessageId
+					};
 					pmc.SendClanMessage(message);
 					SetReadyForMessages(false);
 				}
@@ -528,7 +527,7 @@ namespace Dalvodor.Siege.Game
 				// the scroll position and detect an empty load.
 				scrollRect.verticalNormalizedPosition = 1f;
 				oldContentHeight = scrollRect.content.sizeDelta.y;
-				lastOldestMessageId = text;
+				lastOldestMessageId = oldestMessageId;
 			}
 		}
 
@@ -549,7 +548,7 @@ namespace Dalvodor.Siege.Game
 				ButtonLimiter.EnableServerButtons();
 				serverButtonsDisabled = false;
 			}
-			foreach (VirtualListEntry entryUI in base.entryUIs)
+			foreach (VirtualListEntry entryUI in entryUIs)
 			{
 				DonationRequestMessageUI donationRequestMessageUI = entryUI as DonationRequestMessageUI;
 				if (donationRequestMessageUI != null)
@@ -559,16 +558,16 @@ namespace Dalvodor.Siege.Game
 			}
 			// Pooled donation rows in disabledPrefabs slot 3 get the same state so recycled rows
 			// match.
-			if (base.disabledPrefabs == null || base.disabledPrefabs.Count <= donationPrefabIndex || base.disabledPrefabs[donationPrefabIndex] == null)
+			if (disabledPrefabs == null || disabledPrefabs.Count <= donationPrefabIndex || disabledPrefabs[donationPrefabIndex] == null)
 			{
 				return;
 			}
-			foreach (VirtualListEntry item in base.disabledPrefabs[donationPrefabIndex])
+			foreach (VirtualListEntry item in disabledPrefabs[donationPrefabIndex])
 			{
-				DonationRequestMessageUI donationRequestMessageUI2 = item as DonationRequestMessageUI;
-				if (donationRequestMessageUI2 != null)
+				DonationRequestMessageUI donationRequestMessageUI = item as DonationRequestMessageUI;
+				if (donationRequestMessageUI != null)
 				{
-					donationRequestMessageUI2.SetButtonInteractible(isInteractable);
+					donationRequestMessageUI.SetButtonInteractible(isInteractable);
 				}
 			}
 		}
@@ -617,44 +616,42 @@ namespace Dalvodor.Siege.Game
 					return;
 				}
 			}
-			bool flag = pmc.player.PublicProfileID == message.InitiatingPlayer;
+			bool isOwnMessage = pmc.player.PublicProfileID == message.InitiatingPlayer;
 			// Own messages use the player prefab (index 0); everyone else's use the member prefab
 			// (index 1).
-			ClanMessageUI clanMessageUI = ((!flag) ? memberMessagePrefab : playerMessagePrefab);
-			ClanMessageUI clanMessageUI2 = UnityEngine.Object.Instantiate(clanMessageUI);
+			ClanMessageUI measuredRow = Instantiate(isOwnMessage ? playerMessagePrefab : memberMessagePrefab);
 			ChatMessageEntryData chatMessageEntryData = new ChatMessageEntryData
 			{
 				Message = message,
-				UiPrefabIndex = (flag ? 0 : 1)
+				UiPrefabIndex = isOwnMessage ? 0 : 1
 			};
 			// A chat row's height depends on its text, so a throwaway copy is laid out under the
 			// viewport. The chat view is turned on briefly because an inactive hierarchy does not
 			// lay out.
-			bool flag2 = !chatView.activeInHierarchy;
-			if (flag2)
+			bool chatViewHidden = !chatView.activeInHierarchy;
+			if (chatViewHidden)
 			{
 				chatView.SetActive(true);
 			}
-			clanMessageUI2.transform.SetParent(scrollRect.viewport);
-			clanMessageUI2.transform.localScale = Vector3.one;
-			clanMessageUI2.SetupItemData(chatMessageEntryData);
+			measuredRow.transform.SetParent(scrollRect.viewport);
+			measuredRow.transform.localScale = Vector3.one;
+			measuredRow.SetupItemData(chatMessageEntryData);
 			Canvas.ForceUpdateCanvases();
-			RectTransform component = clanMessageUI2.GetComponent<RectTransform>();
-			float y = component.sizeDelta.y;
-			chatMessageEntryData.EntryHeight = y;
-			if (flag2)
+			float height = measuredRow.GetComponent<RectTransform>().sizeDelta.y;
+			chatMessageEntryData.EntryHeight = height;
+			if (chatViewHidden)
 			{
 				chatView.SetActive(false);
 			}
 			// A zero height means layout has not settled; the copy is kept and measured again by
 			// ProcessRenderQueue.
-			if (y == 0f)
+			if (height == 0f)
 			{
-				renderQueue.Add(chatMessageEntryData, clanMessageUI2);
+				renderQueue.Add(chatMessageEntryData, measuredRow);
 			}
 			else
 			{
-				UnityEngine.Object.Destroy(clanMessageUI2.gameObject);
+				Destroy(measuredRow.gameObject);
 			}
 			if (message.isHistoricalMessage)
 			{
@@ -673,7 +670,7 @@ namespace Dalvodor.Siege.Game
 				AddData(chatMessageEntryData, message.isHistoricalMessage);
 				if (!message.isHistoricalMessage)
 				{
-					if (flag)
+					if (isOwnMessage)
 					{
 						ScrollToBottom(false);
 					}
@@ -682,14 +679,13 @@ namespace Dalvodor.Siege.Game
 						// For member messages, this shift cancels the drop applied in
 						// TweenInClanMessage. The tween then starts at the current view and ends
 						// one entry height higher, rather than jumping to the bottom.
-						RectTransform rectTransform = scrollRect.content;
-						rectTransform.localPosition += Vector3.up * (y + entrySpacing);
+						scrollRect.content.localPosition += Vector3.up * (height + entrySpacing);
 					}
 					TweenInClanMessage(chatMessageEntryData);
 				}
 				// Restarting the updater refreshes timestamps at once, including the new row's.
 				StopAllCoroutines();
-				if (base.gameObject.activeInHierarchy)
+				if (gameObject.activeInHierarchy)
 				{
 					StartCoroutine(UIStateUpdater());
 					StartCoroutine(ProcessRenderQueue());
@@ -699,11 +695,11 @@ namespace Dalvodor.Siege.Game
 				// and shown on pill 3.
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
-					int num = PlayerPrefs.GetInt("UnreadClanMessages", 0);
-					num++;
-					pmc.mainMenu.pillLabels[3].text = num.ToString();
+					int unreadMessages = PlayerPrefs.GetInt("UnreadClanMessages", 0);
+					unreadMessages++;
+					pmc.mainMenu.pillLabels[3].text = unreadMessages.ToString();
 					pmc.mainMenu.pills[3].gameObject.SetActive(true);
-					PlayerPrefs.SetInt("UnreadClanMessages", num);
+					PlayerPrefs.SetInt("UnreadClanMessages", unreadMessages);
 				}
 				// recievedMessageIds keeps arrival order, with history at the front, so index 0 is
 				// always the oldest known id used for history loads.
@@ -761,34 +757,30 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void TweenInClanMessage(VirtualEntryData messageData)
 		{
-			RectTransform rectTransform = scrollRect.content;
-			rectTransform.localPosition -= Vector3.up * (messageData.EntryHeight + entrySpacing);
+			scrollRect.content.localPosition -= Vector3.up * (messageData.EntryHeight + entrySpacing);
 			if (CalculateContentHeight() < scrollRect.viewport.rect.height)
 			{
 				return;
 			}
-			RectTransform rectTransform2 = null;
+			RectTransform entryRect = null;
 			foreach (VirtualListEntry entryUI in entryUIs)
 			{
 				if (entryUI.data == messageData)
 				{
-					rectTransform2 = entryUI.GetComponent<RectTransform>();
+					entryRect = entryUI.GetComponent<RectTransform>();
 				}
 			}
-			if (rectTransform2 != null)
+			if (entryRect != null)
 			{
 				// Scroll handling stays off until the row's size tween completes; the row grows
 				// from zero size and 25% scale.
 				disableOnScroll = true;
-				Vector2 sizeDelta = rectTransform2.sizeDelta;
-				rectTransform2.sizeDelta = Vector2.zero;
-				rectTransform2.localScale = Vector3.one * 0.25f;
+				Vector2 sizeDelta = entryRect.sizeDelta;
+				entryRect.sizeDelta = Vector2.zero;
+				entryRect.localScale = Vector3.one * 0.25f;
 				Canvas.ForceUpdateCanvases();
-				rectTransform2.DOSizeDelta(sizeDelta, messageTweenDuration).SetEase(messageEase).OnComplete(delegate
-				{
-					disableOnScroll = false;
-				});
-				rectTransform2.transform.DOScale(Vector3.one, messageTweenDuration).SetEase(messageEase);
+				entryRect.DOSizeDelta(sizeDelta, messageTweenDuration).SetEase(messageEase).OnComplete(() => disableOnScroll = false);
+				entryRect.DOScale(Vector3.one, messageTweenDuration).SetEase(messageEase);
 			}
 			scrollRect.content.DOLocalMoveY(messageData.EntryHeight + entrySpacing, messageTweenDuration).SetEase(messageEase).SetRelative();
 		}
@@ -836,11 +828,11 @@ namespace Dalvodor.Siege.Game
 				}
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
-					int num = PlayerPrefs.GetInt("UnreadClanMessages", 0);
-					num++;
-					pmc.mainMenu.pillLabels[3].text = num.ToString();
+					int unreadMessages = PlayerPrefs.GetInt("UnreadClanMessages", 0);
+					unreadMessages++;
+					pmc.mainMenu.pillLabels[3].text = unreadMessages.ToString();
 					pmc.mainMenu.pills[3].gameObject.SetActive(true);
-					PlayerPrefs.SetInt("UnreadClanMessages", num);
+					PlayerPrefs.SetInt("UnreadClanMessages", unreadMessages);
 				}
 				if (message.isHistoricalMessage)
 				{
@@ -922,11 +914,11 @@ namespace Dalvodor.Siege.Game
 				}
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
-					int num = PlayerPrefs.GetInt("UnreadClanMessages", 0);
-					num++;
-					pmc.mainMenu.pillLabels[3].text = num.ToString();
+					int unreadMessages = PlayerPrefs.GetInt("UnreadClanMessages", 0);
+					unreadMessages++;
+					pmc.mainMenu.pillLabels[3].text = unreadMessages.ToString();
 					pmc.mainMenu.pills[3].gameObject.SetActive(true);
-					PlayerPrefs.SetInt("UnreadClanMessages", num);
+					PlayerPrefs.SetInt("UnreadClanMessages", unreadMessages);
 				}
 				if (message.isHistoricalMessage)
 				{
@@ -973,7 +965,7 @@ namespace Dalvodor.Siege.Game
 			{
 				return;
 			}
-			bool flag = false;
+			bool disabledEarlierRequest = false;
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 			DonationRequestEntryData donationRequestEntryData = new DonationRequestEntryData
 			{
@@ -983,8 +975,8 @@ namespace Dalvodor.Siege.Game
 				UiPrefabIndex = donationPrefabIndex,
 				EntryHeight = donationRequestEntryHeight
 			};
-			bool flag2 = false;
-			bool flag3 = false;
+			bool rowOnScreen = false;
+			bool removedFull = false;
 			for (int i = 0; i < donationRequestData.Count; i++)
 			{
 				if (donationRequestData[i] == null)
@@ -995,29 +987,29 @@ namespace Dalvodor.Siege.Game
 				{
 					foreach (VirtualListEntry entryUI in entryUIs)
 					{
-						DonationRequestEntryData donationRequestEntryData2 = entryUI.data as DonationRequestEntryData;
-						if (donationRequestEntryData2 != null && donationRequestEntryData2.Message.id == message.id)
+						DonationRequestEntryData shownEntry = entryUI.data as DonationRequestEntryData;
+						if (shownEntry != null && shownEntry.Message.id == message.id)
 						{
 							donationRequestEntryData.AnimateIncrease = true;
-							donationRequestEntryData.previousDonationCount = donationRequestEntryData2.Message.TotalDonated;
-							flag2 = true;
+							donationRequestEntryData.previousDonationCount = shownEntry.Message.TotalDonated;
+							rowOnScreen = true;
 						}
 					}
-					if (!flag2 && message.TotalDonated >= message.TotalAllowed)
+					if (!rowOnScreen && message.TotalDonated >= message.TotalAllowed)
 					{
 						RemoveDonationMessage(message.id);
-						flag3 = true;
+						removedFull = true;
 					}
 					for (int j = 0; j < messageData.Count; j++)
 					{
-						DonationRequestEntryData donationRequestEntryData3 = messageData[j] as DonationRequestEntryData;
-						if (donationRequestEntryData3 != null && donationRequestEntryData3.Message.id == message.id)
+						DonationRequestEntryData bufferedEntry = messageData[j] as DonationRequestEntryData;
+						if (bufferedEntry != null && bufferedEntry.Message.id == message.id)
 						{
 							messageData[j] = donationRequestEntryData;
 							break;
 						}
 					}
-					if (!flag3)
+					if (!removedFull)
 					{
 						donationRequestData[i] = donationRequestEntryData;
 					}
@@ -1028,22 +1020,22 @@ namespace Dalvodor.Siege.Game
 				// only the latest one is active.
 				if (donationRequestData[i].Message.InitiatingPlayer == message.InitiatingPlayer && message.TotalDonated < message.TotalAllowed && !message.isHistoricalMessage)
 				{
-					int num = base.entryData.IndexOf(donationRequestData[i]);
-					if (num >= 0 && num < base.entryData.Count)
+					int entryIndex = entryData.IndexOf(donationRequestData[i]);
+					if (entryIndex >= 0 && entryIndex < entryData.Count)
 					{
-						base.entryData[num].enabled = false;
+						entryData[entryIndex].enabled = false;
 					}
-					int num2 = messageData.IndexOf(donationRequestData[i]);
-					if (num2 >= 0 && num2 < messageData.Count)
+					int messageIndex = messageData.IndexOf(donationRequestData[i]);
+					if (messageIndex >= 0 && messageIndex < messageData.Count)
 					{
-						messageData[num2].enabled = false;
+						messageData[messageIndex].enabled = false;
 					}
-					int num3 = donationRequestData.IndexOf(donationRequestData[i]);
-					if (num3 >= 0 && num3 < donationRequestData.Count)
+					int requestIndex = donationRequestData.IndexOf(donationRequestData[i]);
+					if (requestIndex >= 0 && requestIndex < donationRequestData.Count)
 					{
-						donationRequestData[num3].enabled = false;
+						donationRequestData[requestIndex].enabled = false;
 					}
-					flag = true;
+					disabledEarlierRequest = true;
 				}
 				else if (message.isHistoricalMessage)
 				{
@@ -1054,13 +1046,13 @@ namespace Dalvodor.Siege.Game
 			// earlier requests were disabled.
 			if (message.TotalDonated == message.TotalAllowed)
 			{
-				if (flag)
+				if (disabledEarlierRequest)
 				{
 					ForceDisplayRefresh();
 				}
 				return;
 			}
-			if (!flag3)
+			if (!removedFull)
 			{
 				if (message.isHistoricalMessage)
 				{
@@ -1084,7 +1076,7 @@ namespace Dalvodor.Siege.Game
 					TweenInClanMessage(donationRequestEntryData);
 				}
 				StopAllCoroutines();
-				if (base.gameObject.activeInHierarchy)
+				if (gameObject.activeInHierarchy)
 				{
 					StartCoroutine(UIStateUpdater());
 					StartCoroutine(ProcessRenderQueue());
@@ -1092,11 +1084,11 @@ namespace Dalvodor.Siege.Game
 				}
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
-					int num4 = PlayerPrefs.GetInt("UnreadClanMessages", 0);
-					num4++;
-					pmc.mainMenu.pillLabels[3].text = num4.ToString();
+					int unreadMessages = PlayerPrefs.GetInt("UnreadClanMessages", 0);
+					unreadMessages++;
+					pmc.mainMenu.pillLabels[3].text = unreadMessages.ToString();
 					pmc.mainMenu.pills[3].gameObject.SetActive(true);
-					PlayerPrefs.SetInt("UnreadClanMessages", num4);
+					PlayerPrefs.SetInt("UnreadClanMessages", unreadMessages);
 				}
 				if (message.isHistoricalMessage)
 				{
@@ -1117,7 +1109,7 @@ namespace Dalvodor.Siege.Game
 				{
 					recievedMessageIds.Add(message.id);
 				}
-				if (!flag3)
+				if (!removedFull)
 				{
 					if (message.isHistoricalMessage)
 					{
@@ -1129,7 +1121,7 @@ namespace Dalvodor.Siege.Game
 					}
 				}
 			}
-			else if (!flag3)
+			else if (!removedFull)
 			{
 				if (message.isHistoricalMessage)
 				{
@@ -1140,7 +1132,7 @@ namespace Dalvodor.Siege.Game
 					messageData.Add(donationRequestEntryData);
 				}
 			}
-			if (flag)
+			if (disabledEarlierRequest)
 			{
 				ForceDisplayRefresh();
 			}
@@ -1157,7 +1149,7 @@ namespace Dalvodor.Siege.Game
 				if (donationRequestData[i].Message.id == id)
 				{
 					messageData.Remove(donationRequestData[i]);
-					base.entryData.Remove(donationRequestData[i]);
+					entryData.Remove(donationRequestData[i]);
 					// Runs after removal from entryData but before removal from
 					// donationRequestData, so the removed request cannot re-enable itself.
 					EnablePlayersPreviousDonation(donationRequestData[i].Message.InitiatingPlayer);
@@ -1174,9 +1166,9 @@ namespace Dalvodor.Siege.Game
 		{
 			// Searches from newest to oldest and re-enables only the most recent remaining
 			// request.
-			for (int num = base.entryData.Count - 1; num >= 0; num--)
+			for (int i = entryData.Count - 1; i >= 0; i--)
 			{
-				DonationRequestEntryData donationRequestEntryData = base.entryData[num] as DonationRequestEntryData;
+				DonationRequestEntryData donationRequestEntryData = entryData[i] as DonationRequestEntryData;
 				if (donationRequestEntryData != null && donationRequestEntryData.Message.InitiatingPlayer == playerId)
 				{
 					donationRequestEntryData.enabled = true;
@@ -1198,14 +1190,11 @@ namespace Dalvodor.Siege.Game
 			{
 				bool isOwnChallenge = message.InitiatingPlayer == pmc.player.PublicProfileID;
 				// An own challenge arriving while not waiting for a battle is answered with a
-				// cancel. siegeMessage is the same object as message, so the header is changed in
-				// place.
+				// cancel, made by changing the header of the received message in place.
 				if (isOwnChallenge && !waitingForFriendlyBattle)
 				{
-					SiegeMessage siegeMessage = message;
-					siegeMessage.MessageHeader = "cancel";
-					siegeMessage.targetSiegeMessageId = message.targetSiegeMessageId;
-					GameMaster.instance.pmc.SendClanMessage(siegeMessage);
+					message.MessageHeader = "cancel";
+					GameMaster.instance.pmc.SendClanMessage(message);
 					loadedChallengeMessage = null;
 				}
 				else
@@ -1242,7 +1231,7 @@ namespace Dalvodor.Siege.Game
 							TweenInClanMessage(friendlyBattleEntryData);
 						}
 						StopAllCoroutines();
-						if (base.gameObject.activeInHierarchy)
+						if (gameObject.activeInHierarchy)
 						{
 							StartCoroutine(UIStateUpdater());
 							StartCoroutine(ProcessRenderQueue());
@@ -1250,11 +1239,11 @@ namespace Dalvodor.Siege.Game
 						}
 						if (pmc.mainMenu.currentTierPage != 3)
 						{
-							int num2 = PlayerPrefs.GetInt("UnreadClanMessages", 0);
-							num2++;
-							pmc.mainMenu.pillLabels[3].text = num2.ToString();
+							int unreadMessages = PlayerPrefs.GetInt("UnreadClanMessages", 0);
+							unreadMessages++;
+							pmc.mainMenu.pillLabels[3].text = unreadMessages.ToString();
 							pmc.mainMenu.pills[3].gameObject.SetActive(true);
-							PlayerPrefs.SetInt("UnreadClanMessages", num2);
+							PlayerPrefs.SetInt("UnreadClanMessages", unreadMessages);
 						}
 						if (message.isHistoricalMessage)
 						{
@@ -1298,8 +1287,8 @@ namespace Dalvodor.Siege.Game
 				}
 				for (int i = 0; i < messageData.Count; i++)
 				{
-					FriendlyBattleEntryData friendlyBattleEntryData2 = messageData[i] as FriendlyBattleEntryData;
-					if (friendlyBattleEntryData2 != null && friendlyBattleEntryData2.Message.targetSiegeMessageId == message.targetSiegeMessageId)
+					FriendlyBattleEntryData bufferedEntry = messageData[i] as FriendlyBattleEntryData;
+					if (bufferedEntry != null && bufferedEntry.Message.targetSiegeMessageId == message.targetSiegeMessageId)
 					{
 						messageData.RemoveAt(i);
 						break;
@@ -1313,12 +1302,12 @@ namespace Dalvodor.Siege.Game
 						break;
 					}
 				}
-				for (int k = 0; k < base.entryData.Count; k++)
+				for (int k = 0; k < entryData.Count; k++)
 				{
-					FriendlyBattleEntryData friendlyBattleEntryData3 = base.entryData[k] as FriendlyBattleEntryData;
-					if (friendlyBattleEntryData3 != null && friendlyBattleEntryData3.Message.targetSiegeMessageId == message.targetSiegeMessageId)
+					FriendlyBattleEntryData shownEntry = entryData[k] as FriendlyBattleEntryData;
+					if (shownEntry != null && shownEntry.Message.targetSiegeMessageId == message.targetSiegeMessageId)
 					{
-						base.entryData.RemoveAt(k);
+						entryData.RemoveAt(k);
 						break;
 					}
 				}
@@ -1336,11 +1325,11 @@ namespace Dalvodor.Siege.Game
 			// Empty text sends nothing but still closes the input.
 			if (!string.IsNullOrEmpty(messageInputField.text))
 			{
-				string messageText = messageInputField.text;
-				SiegeMessage siegeMessage = new SiegeMessage();
-				siegeMessage.messageType = SharedDataDefinitions.SiegeMessageType.Chat;
-				siegeMessage.MessageText = messageText;
-				SiegeMessage message = siegeMessage;
+				SiegeMessage message = new SiegeMessage
+				{
+					messageType = SiegeMessageType.Chat,
+					MessageText = messageInputField.text
+				};
 				pmc.SendClanMessage(message);
 				messageInputField.text = string.Empty;
 			}
@@ -1350,7 +1339,7 @@ namespace Dalvodor.Siege.Game
 		public void UpdateChatMessageTimestamps()
 		{
 			// Only rows currently on screen are updated.
-			foreach (VirtualListEntry entryUI in base.entryUIs)
+			foreach (VirtualListEntry entryUI in entryUIs)
 			{
 				ClanMessageUI clanMessageUI = entryUI as ClanMessageUI;
 				if (clanMessageUI != null)
@@ -1377,7 +1366,7 @@ namespace Dalvodor.Siege.Game
 
 		public void RefreshRemainingDonations()
 		{
-			foreach (VirtualListEntry entryUI in base.entryUIs)
+			foreach (VirtualListEntry entryUI in entryUIs)
 			{
 				DonationRequestMessageUI donationRequestMessageUI = entryUI as DonationRequestMessageUI;
 				if (donationRequestMessageUI != null)
@@ -1391,10 +1380,10 @@ namespace Dalvodor.Siege.Game
 		{
 			foreach (ProcessedAction processedAction in processedActions)
 			{
-				foreach (VirtualListEntry entryUI in base.entryUIs)
+				foreach (VirtualListEntry entryUI in entryUIs)
 				{
 					DonationRequestMessageUI donationRequestMessageUI = entryUI as DonationRequestMessageUI;
-					if (!(donationRequestMessageUI != null))
+					if (donationRequestMessageUI == null)
 					{
 						continue;
 					}
@@ -1409,10 +1398,10 @@ namespace Dalvodor.Siege.Game
 
 		public void OnShowMoreButtonClick()
 		{
-			if (!(GameMaster.instance == null) && !(GameMaster.instance.pmc == null))
+			if (GameMaster.instance != null && GameMaster.instance.pmc != null)
 			{
 				PlayerModelCoordinator pmc = GameMaster.instance.pmc;
-				new ClanInfoWebRequest().Send(pmc.playerClan.id, delegate(ClanInfoPayload clanInfoPayload)
+				new ClanInfoWebRequest().Send(pmc.playerClan.id, clanInfoPayload =>
 				{
 					pmc.mainMenu.clanScreen.ShowClanInfo(clanInfoPayload);
 				});
@@ -1421,7 +1410,7 @@ namespace Dalvodor.Siege.Game
 
 		public void OnBrowseClick()
 		{
-			if (!(GameMaster.instance == null) && !(GameMaster.instance.pmc == null))
+			if (GameMaster.instance != null && GameMaster.instance.pmc != null)
 			{
 				if (waitingForFriendlyBattle)
 				{
@@ -1452,7 +1441,7 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void SetReadyForMessages(bool isReady)
 		{
-			if (!(chatScroll == null))
+			if (chatScroll != null)
 			{
 				if (isReady)
 				{
@@ -1516,18 +1505,17 @@ namespace Dalvodor.Siege.Game
 				return;
 			}
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
-			TimeSpan timeSpan = pmc.player.NextDonationRequestTime - GameMaster.instance.ClientTimeUTC();
-			DateTime minValue = DateTime.MinValue;
-			if (!DateTime.TryParseExact(PlayerPrefs.GetString("LatestClanJoinTime2", minValue.ToString("u")), "u", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out clanChangeTime) || (clanChangeTime - GameMaster.instance.ClientTimeUTC()).TotalDays >= 1.0)
+			TimeSpan requestCooldown = pmc.player.NextDonationRequestTime - GameMaster.instance.ClientTimeUTC();
+			if (!DateTime.TryParseExact(PlayerPrefs.GetString("LatestClanJoinTime2", DateTime.MinValue.ToString("u")), "u", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out clanChangeTime) || (clanChangeTime - GameMaster.instance.ClientTimeUTC()).TotalDays >= 1.0)
 			{
 				clanChangeTime = GameMaster.instance.ClientTimeUTC().AddDays(-1.0);
 				PlayerPrefs.SetString("LatestClanJoinTime2", clanChangeTime.ToString("u"));
 			}
-			TimeSpan timeSpan2 = clanChangeTime + TimeSpan.FromHours(GameMaster.instance.MetaRuleset.clanRuleset.ClanChangeDonationCooldown) - GameMaster.instance.ClientTimeUTC();
-			timeSpan = ((timeSpan > timeSpan2) ? timeSpan : timeSpan2);
-			if (timeSpan.TotalSeconds > 0.0)
+			TimeSpan clanChangeCooldown = clanChangeTime + TimeSpan.FromHours(GameMaster.instance.MetaRuleset.clanRuleset.ClanChangeDonationCooldown) - GameMaster.instance.ClientTimeUTC();
+			TimeSpan donationCooldown = requestCooldown > clanChangeCooldown ? requestCooldown : clanChangeCooldown;
+			if (donationCooldown.TotalSeconds > 0.0)
 			{
-				pmc.mainMenu.ShowFloatingText(string.Format(ScriptLocalization.Get("NextRequestAvailable"), UIStringUtils.TimeStringForSeconds(timeSpan)), Color.white);
+				pmc.mainMenu.ShowFloatingText(string.Format(ScriptLocalization.Get("NextRequestAvailable"), UIStringUtils.TimeStringForSeconds(donationCooldown)), Color.white);
 			}
 			else
 			{
@@ -1553,8 +1541,7 @@ namespace Dalvodor.Siege.Game
 		public void OnFriendlyBattleButtonPress()
 		{
 			friendlyBattlePopup.SetActive(true);
-			string text = ScriptLocalization.Get("LetsFight");
-			battleChallengeText.text = text;
+			battleChallengeText.text = ScriptLocalization.Get("LetsFight");
 			// Killing the previous sequence keeps repeated presses from stacking tweens. Join
 			// starts the 0.5s fade to 0.75 alpha and the 0.25s scale from 0.85 together.
 			if (openSequence != null)
@@ -1563,16 +1550,14 @@ namespace Dalvodor.Siege.Game
 				openSequence = null;
 			}
 			openSequence = DOTween.Sequence();
-			Image component = friendlyBattlePopup.GetComponent<Image>();
-			Transform child = friendlyBattlePopup.transform.GetChild(0);
-			Color color = component.color;
+			Image popupImage = friendlyBattlePopup.GetComponent<Image>();
+			Transform popupContent = friendlyBattlePopup.transform.GetChild(0);
+			Color color = popupImage.color;
 			color.a = 0f;
-			component.color = color;
-			Tweener t = component.DOFade(0.75f, 0.5f).SetEase(Ease.OutQuint);
-			openSequence.Append(t);
-			child.localScale = Vector3.one * 0.85f;
-			Tweener t2 = child.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutBack);
-			openSequence.Join(t2);
+			popupImage.color = color;
+			openSequence.Append(popupImage.DOFade(0.75f, 0.5f).SetEase(Ease.OutQuint));
+			popupContent.localScale = Vector3.one * 0.85f;
+			openSequence.Join(popupContent.DOScale(Vector3.one, 0.25f).SetEase(Ease.OutBack));
 			openSequence.Play();
 		}
 
@@ -1588,13 +1573,13 @@ namespace Dalvodor.Siege.Game
 		public void OnChallengePopupSendPress()
 		{
 			Player player = GameMaster.instance.pmc.player;
-			FriendlyBattleMessagePayload obj = new FriendlyBattleMessagePayload
+			FriendlyBattleMessagePayload payload = new FriendlyBattleMessagePayload
 			{
 				InitiatorVictoryPoints = player.PlayerProgress.VictoryPoints,
 				InitiatorTier = player.PlayerProgress.Tier,
 				ChallengeText = battleChallengeText.text
 			};
-			string json = JsonConvert.SerializeObject(obj);
+			string json = JsonConvert.SerializeObject(payload);
 			new CreateFriendlyBattleQueuedWebRequest().Send(json);
 			headerContainer.SetActive(false);
 			friendlyBattleBanner.SetActive(true);
@@ -1615,11 +1600,8 @@ namespace Dalvodor.Siege.Game
 			OnFriendlyBattleCancel();
 			if (loadedChallengeMessage != null)
 			{
-				SiegeMessage siegeMessage = loadedChallengeMessage;
-				siegeMessage.MessageHeader = "cancel";
-				siegeMessage.targetSiegeMessageId = loadedChallengeMessage.targetSiegeMessageId;
-				SiegeMessage message = siegeMessage;
-				GameMaster.instance.pmc.SendClanMessage(message);
+				loadedChallengeMessage.MessageHeader = "cancel";
+				GameMaster.instance.pmc.SendClanMessage(loadedChallengeMessage);
 				loadedChallengeMessage = null;
 			}
 		}
@@ -1646,7 +1628,7 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void SetFriendlyBattleButtonsGreyscale(bool isGreyscale)
 		{
-			foreach (VirtualListEntry entryUI in base.entryUIs)
+			foreach (VirtualListEntry entryUI in entryUIs)
 			{
 				ClanReplayMessageUI clanReplayMessageUI = entryUI as ClanReplayMessageUI;
 				if (clanReplayMessageUI != null)
@@ -1659,25 +1641,25 @@ namespace Dalvodor.Siege.Game
 					friendlyBattleMessageUI.SetButtonGreyscale(isGreyscale);
 				}
 			}
-			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[replayPrefabIndex] != null)
+			if (disabledPrefabs != null && disabledPrefabs.Count > 3 && disabledPrefabs[replayPrefabIndex] != null)
 			{
-				foreach (VirtualListEntry item in base.disabledPrefabs[replayPrefabIndex])
+				foreach (VirtualListEntry item in disabledPrefabs[replayPrefabIndex])
 				{
-					ClanReplayMessageUI clanReplayMessageUI2 = item as ClanReplayMessageUI;
-					if (clanReplayMessageUI2 != null)
+					ClanReplayMessageUI clanReplayMessageUI = item as ClanReplayMessageUI;
+					if (clanReplayMessageUI != null)
 					{
-						clanReplayMessageUI2.SetButtonGreyscale(isGreyscale);
+						clanReplayMessageUI.SetButtonGreyscale(isGreyscale);
 					}
 				}
 			}
-			if (base.disabledPrefabs != null && base.disabledPrefabs.Count > 3 && base.disabledPrefabs[friendlyBattlePrefabIndex] != null)
+			if (disabledPrefabs != null && disabledPrefabs.Count > 3 && disabledPrefabs[friendlyBattlePrefabIndex] != null)
 			{
-				foreach (VirtualListEntry item2 in base.disabledPrefabs[friendlyBattlePrefabIndex])
+				foreach (VirtualListEntry item in disabledPrefabs[friendlyBattlePrefabIndex])
 				{
-					FriendlyBattleMessageUI friendlyBattleMessageUI2 = item2 as FriendlyBattleMessageUI;
-					if (friendlyBattleMessageUI2 != null)
+					FriendlyBattleMessageUI friendlyBattleMessageUI = item as FriendlyBattleMessageUI;
+					if (friendlyBattleMessageUI != null)
 					{
-						friendlyBattleMessageUI2.SetButtonGreyscale(isGreyscale);
+						friendlyBattleMessageUI.SetButtonGreyscale(isGreyscale);
 					}
 				}
 			}
@@ -1690,7 +1672,7 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		private IEnumerator DoCountdownUpdate()
 		{
-			while (!(GameMaster.instance == null) && !(GameMaster.instance.pmc == null) && GameMaster.instance.pmc.player != null)
+			while (GameMaster.instance != null && GameMaster.instance.pmc != null && GameMaster.instance.pmc.player != null)
 			{
 				PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 				DateTime now = GameMaster.instance.ClientTimeUTC();
@@ -1700,26 +1682,26 @@ namespace Dalvodor.Siege.Game
 				}
 				else
 				{
-					TimeSpan timeSpan;
+					TimeSpan nextChestIn;
 					if (now < pmc.playerClan.ChestEndTime)
 					{
-						timeSpan = pmc.playerClan.ChestEndTime - now;
+						nextChestIn = pmc.playerClan.ChestEndTime - now;
 						if (!chestCurrent)
 						{
 							RefreshClanBanner();
 						}
 						chestCurrent = true;
-						countdownLabel.text = string.Format(ScriptLocalization.Get("EndsIn"), UIStringUtils.TimeStringForSeconds(timeSpan));
+						countdownLabel.text = string.Format(ScriptLocalization.Get("EndsIn"), UIStringUtils.TimeStringForSeconds(nextChestIn));
 					}
 					else
 					{
-						timeSpan = pmc.playerClan.ChestNextResetTime - now;
+						nextChestIn = pmc.playerClan.ChestNextResetTime - now;
 						if (chestCurrent)
 						{
 							RefreshClanBanner();
 						}
 						chestCurrent = false;
-						countdownLabel.text = string.Format(ScriptLocalization.Get("StartsIn"), UIStringUtils.TimeStringForSeconds(timeSpan));
+						countdownLabel.text = string.Format(ScriptLocalization.Get("StartsIn"), UIStringUtils.TimeStringForSeconds(nextChestIn));
 					}
 				}
 				yield return new WaitForSeconds(1f);
