@@ -53,7 +53,7 @@ public class ChestUnlockUI : MonoBehaviour
 	void Awake()
 	{
 		chestStartPos = chestParent.anchoredPosition;
-		chestStartScale = chestParent.transform.localScale;
+		chestStartScale = chestParent.localScale;
 
 		// Index 3 of enableOnChestCountdown must be the tab that gets punched when a countdown
 		// starts, so the array needs at least four entries in that order.
@@ -69,7 +69,7 @@ public class ChestUnlockUI : MonoBehaviour
 		// Reset position and scale because the open animation moves the chest relatively and may
 		// have been killed mid-bounce.
 		chestParent.anchoredPosition = chestStartPos;
-		chestParent.transform.localScale = chestStartScale;
+		chestParent.localScale = chestStartScale;
 
 		// ReplaceChestUI can swap the chestUI instance, so the mask sprite is read only after the
 		// swap.
@@ -248,7 +248,7 @@ public class ChestUnlockUI : MonoBehaviour
 		Tweener tabBounce = enableOnChestUnlocked[1].GetComponent<RectTransform>().DOAnchorPos(new Vector2(0, 10), 0.15f).SetEase(Ease.OutCubic).SetRelative();
 		tabOpenSequence.Append(tabBounce);
 
-		Tweener chestScaleUp = chestParent.DOScale((new Vector2(0.5f, 1.5f)), 0.25f).SetEase(chestBounceEase);
+		Tweener chestScaleUp = chestParent.DOScale(new Vector2(0.5f, 1.5f), 0.25f).SetEase(chestBounceEase);
 		chestOpenBounceSequence.Append(chestScaleUp);
 
 		Tweener chestMoveUp = chestParent.DOAnchorPos(new Vector2(0, 20), 0.25f).SetEase(Ease.OutCubic).SetRelative();
