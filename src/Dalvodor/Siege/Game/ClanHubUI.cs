@@ -356,10 +356,18 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void OnEnable()
 		{
+			StartUpdateLoops();
+			ForceDisplayRefresh();
+		}
+
+		/// <summary>
+		/// Starts the three loops; also used after StopAllCoroutines when a message arrives.
+		/// </summary>
+		private void StartUpdateLoops()
+		{
 			StartCoroutine(UIStateUpdater());
 			StartCoroutine(ProcessRenderQueue());
 			StartCoroutine(DoCountdownUpdate());
-			ForceDisplayRefresh();
 		}
 
 		/// <summary>
@@ -687,9 +695,7 @@ namespace Dalvodor.Siege.Game
 				StopAllCoroutines();
 				if (gameObject.activeInHierarchy)
 				{
-					StartCoroutine(UIStateUpdater());
-					StartCoroutine(ProcessRenderQueue());
-					StartCoroutine(DoCountdownUpdate());
+					StartUpdateLoops();
 				}
 				// Tier page 3 is the clan tab. Elsewhere, the unread count is kept in PlayerPrefs
 				// and shown on pill 3.
@@ -1078,9 +1084,7 @@ namespace Dalvodor.Siege.Game
 				StopAllCoroutines();
 				if (gameObject.activeInHierarchy)
 				{
-					StartCoroutine(UIStateUpdater());
-					StartCoroutine(ProcessRenderQueue());
-					StartCoroutine(DoCountdownUpdate());
+					StartUpdateLoops();
 				}
 				if (pmc.mainMenu.currentTierPage != 3)
 				{
@@ -1233,9 +1237,7 @@ namespace Dalvodor.Siege.Game
 						StopAllCoroutines();
 						if (gameObject.activeInHierarchy)
 						{
-							StartCoroutine(UIStateUpdater());
-							StartCoroutine(ProcessRenderQueue());
-							StartCoroutine(DoCountdownUpdate());
+							StartUpdateLoops();
 						}
 						if (pmc.mainMenu.currentTierPage != 3)
 						{
